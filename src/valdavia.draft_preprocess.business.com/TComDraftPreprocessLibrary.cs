@@ -12,7 +12,6 @@ using valdavia.draft_preprocess.business.draft.nlp;
 using valdavia.draft_preprocess.business.utils;
 
 using Aspose.Words;
-using Aspose.Words.Saving;
 
 namespace valdavia.draft_preprocess.com {
 	[ClassInterface(ClassInterfaceType.None),

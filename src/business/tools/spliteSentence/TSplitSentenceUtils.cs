@@ -26,7 +26,7 @@ namespace valdavia.draft_preprocess.business.tools.spliteSentence
 		
 		static TSplitSentenceUtils()
 		{
-			FConfigDir = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Data") + @"\SpliteCommon";
+			FConfigDir = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Data", "SpliteCommon");
 		}
 		
 		/// <summary>

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
 using Newtonsoft.Json.Linq;
 using valdavia.draft_preprocess.business.tools.spliteSentence;
 using valdavia.draft_preprocess.business.utils;
@@ -117,6 +119,11 @@ namespace valdavia.draft_preprocess.tests
             IDraftTransWorker mWorker = FLibrary.createDraftTransWorker();
             mWorker.addAll(new TAddAllProc("Hello.", "你好。", "greeting", "Bye.", "再见。", ""));
             mWorker.saveToFile(mFileName);
+            using (WordprocessingDocument mDoc = WordprocessingDocument.Open(mFileName, false))
+            {
+                // 只有说明、没有原文的术语不拆开原文
+                Assert.Contains(mDoc.MainDocumentPart.Document.Body.Descendants<Run>(), r => r.InnerText == "Hello.");
+            }
 
             List<string[]> mItems = load(mFileName);
             Assert.Equal(2, mItems.Count);
@@ -127,8 +134,8 @@ namespace valdavia.draft_preprocess.tests
             Assert.Equal(new[] { "Hello world.", "Cell text." }, mItems.Select(i => i[1]));
             Assert.Equal(new[] { "你好，世界。", "单元格文本。" }, mItems.Select(i => i[2]));
 
-            mItems = load(tmx("a.tmx", "One.", "一。"));
-            Assert.Equal("一。", mItems.Single()[2]);
+            mItems = load(tmx("a.tmx", "Only source.", null, "One.", "一。"));
+            Assert.Equal(new[] { "", "一。" }, mItems.Select(i => i[2]));
         }
 
         [Fact]
@@ -148,6 +155,20 @@ namespace valdavia.draft_preprocess.tests
         [Fact]
         public void huoYunLibraryListSyncSessionAndCorpusMatch()
         {
+            // 没有账号配置：不登录，登录失败后也不留下未登录的会话
+            string mAccountFile = Path.Combine(AppContext.BaseDirectory, "huoyunAccount.cfg");
+            File.Move(mAccountFile, mAccountFile + ".off");
+            try
+            {
+                Assert.Equal(0, FLibrary.createCorpusLib("jobs", "client", "memo", 2, 1));
+            }
+            finally
+            {
+                File.Move(mAccountFile + ".off", mAccountFile);
+            }
+            Assert.Equal(0, FLibrary.createCorpusLib("jobs", "client", "memo", 2, 1));
+            Assert.True(FLibrary.relogin("translator", "secret"));
+
             int mLibId = FLibrary.createCorpusLib("jobs", "client", "memo", 2, 1);
             Assert.True(mLibId > 0);
             Assert.True(FLibrary.addCorpusLib(mLibId, "jobs", "", "", 2, 1, "[\"Hello world.\",\"你好，世界。\",\"Cell text.\",\"单元格。\"]"));

@@ -88,7 +88,7 @@ namespace valdavia.draft_preprocess.tests
             string mText = "<tmx version=\"1.4\"><header/><body>";
             for (int i = 0; i < aPairs.Length; i += 2)
             {
-                mText += "<tu><tuv><seg>" + aPairs[i] + "</seg></tuv><tuv><seg>" + aPairs[i + 1] + "</seg></tuv></tu>";
+                mText += "<tu><tuv><seg>" + aPairs[i] + "</seg></tuv>" + (aPairs[i + 1] == null ? "" : "<tuv><seg>" + aPairs[i + 1] + "</seg></tuv>") + "</tu>";
             }
             string mFileName = Path.Combine(FDir, aName);
             File.WriteAllText(mFileName, mText + "</body></tmx>");

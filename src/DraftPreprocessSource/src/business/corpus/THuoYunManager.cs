@@ -207,10 +207,12 @@ namespace valdavia.draft_preprocess.business.corpus
                         {
                             break;
                         }
+                        FHandle = IntPtr.Zero;
                     }
                 }
                 catch (SEHException e)
                 {
+                    FHandle = IntPtr.Zero;
                     if (mTryCount >= 3)
                     {
                         throw new ApplicationException("火云译客登录失败！(" + e.ErrorCode + ")");
@@ -251,8 +253,8 @@ namespace valdavia.draft_preprocess.business.corpus
             var mConfigFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "huoyunAccount.cfg");
             if (!File.Exists(mConfigFile))
             {
-                FHandleUser = "translator@corp.example";
-                FHandlePassword = "<PASSWORD>";
+                FHandleUser = "";
+                FHandlePassword = "";
                 FHandleUserPasswordLoaded = true;
                 aUser = FHandleUser;
                 aPassword = FHandlePassword;

@@ -363,7 +363,11 @@ namespace valdavia.draft_preprocess.business.draft
           mCommentText.Clear();
           for (int vIndex = 0; vIndex < mTrans.termCount(); ++vIndex)
           {
-            if (vIndex > 0)
+            if (string.IsNullOrEmpty(mTrans.termOrgin(vIndex)))
+            {
+              continue;
+            }
+            if (mCommentText.Length > 0)
             {
               mCommentText.Append('|');
             }
@@ -371,7 +375,7 @@ namespace valdavia.draft_preprocess.business.draft
           }
           Regex mCommentTextRegex = new Regex(mCommentText.ToString());
           Match mSentenceMatch = mCommentTextRegex.Match(mOrginSentence);
-          if (mSentenceMatch.Success)
+          if (mCommentText.Length > 0 && mSentenceMatch.Success)
           {
             mPerColorSentenceNumbers = new List<int>();
             int mSentencePreIndex = 0;
@@ -923,7 +927,7 @@ namespace valdavia.draft_preprocess.business.draft
 
       Func<XmlNode, string> mGetTuvStrFunc = (XmlNode aTuv) =>
       {
-        return aTuv.SelectSingleNode("seg").InnerText;
+        return aTuv == null ? null : aTuv.SelectSingleNode("seg").InnerText;
       };
 
       TOrginTransSentenceList mList = this.makeOrginTransSentenceList(aTransDrafeFileName) as TOrginTransSentenceList;

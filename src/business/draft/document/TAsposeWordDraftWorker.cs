@@ -132,7 +132,7 @@ namespace valdavia.draft_preprocess.business.draft.document
         }
 
         private TSplitSentence FSplitSentence;
-        private int FNumber;
+        private int FWordNumber;
 
         public TAsposeWordDraftWorker(int aLang)
         {
@@ -165,8 +165,7 @@ namespace valdavia.draft_preprocess.business.draft.document
             NodeCollection nodes = aCompositeNode.ChildNodes;
             foreach (Node node in nodes)
             {
-                NodeType nt = node.NodeType;
-                if (nt == NodeType.Paragraph)
+                if (node.NodeType == NodeType.Paragraph)
                 {
                     this.doParagraph(aDocumentData, node as Paragraph);
                     continue;
@@ -182,22 +181,17 @@ namespace valdavia.draft_preprocess.business.draft.document
             TDoParagraph doParagraph = new TDoParagraph(this);
             doParagraph.init(aDocumentData, aParagraph);
 
-            // 0
             doParagraph.doListItem();
 
-            // 1
-            foreach (Node node0 in aParagraph.ChildNodes)
+            foreach (Node node in aParagraph.ChildNodes)
             {
-                doParagraph.doNode(node0);
+                doParagraph.doNode(node);
             }
 
-            // 2
             doParagraph.splitSentence();
 
-            // 3
             doParagraph.visitSentence();
 
-            // 4
             doParagraph.transSentence();
         }
 
@@ -220,8 +214,7 @@ namespace valdavia.draft_preprocess.business.draft.document
                 }
                 foreach (TSentenceData s in FParagraphData.SentenceList)
                 {
-                    TSentenceDataType t = s.Type;
-                    if (t == TSentenceDataType.ParagraphListItem)
+                    if (s.Type == TSentenceDataType.ParagraphListItem)
                     {
                         FParagraphData.ListItem.Trans += s.TransData.text();
                     }
@@ -233,11 +226,11 @@ namespace valdavia.draft_preprocess.business.draft.document
 
                 if (this.FDocumentData.TransMode == TDocumentTransMode.ReplaceTrans)
                 {
-                    this.transSentenceOne();
+                    this.transSentenceReplace();
                 }
                 else if (this.FDocumentData.TransMode == TDocumentTransMode.ContrastTrans)
                 {
-                    this.transSentenceTwo();
+                    this.transSentenceContrast();
                 }
             }
 
@@ -254,7 +247,7 @@ namespace valdavia.draft_preprocess.business.draft.document
             }
             #region 
 
-            private TNodeData makeNodeDate(Node aNode, string aText, TNodeDataType aType)
+            private TNodeData makeNodeData(Node aNode, string aText, TNodeDataType aType)
             {
                 TNodeData d = new TNodeData()
                 {
@@ -275,21 +268,21 @@ namespace valdavia.draft_preprocess.business.draft.document
                 return d;
             }
 
-            private TNodeData makeNoTextNodeDate(Node aNode, TNodeDataType aType)
+            private TNodeData makeNoTextNodeData(Node aNode, TNodeDataType aType)
             {
-                return this.makeNodeDate(aNode, null, aType);
+                return this.makeNodeData(aNode, null, aType);
             }
 
-            private TNodeData makeRunNodeDate(Run aNode, TNodeDataType aType)
+            private TNodeData makeRunNodeData(Run aNode, TNodeDataType aType)
             {
-                return this.makeNodeDate(aNode, aNode.Text, aType);
+                return this.makeNodeData(aNode, aNode.Text, aType);
             }
 
-            private TNodeData makeTextNodeDate(Node aNode, TNodeDataType aType)
+            private TNodeData makeTextNodeData(Node aNode, TNodeDataType aType)
             {
-                // 1 text : 我们只要 flat text
+                // text : 我们只要 flat text
                 string s = aNode.ToString(SaveFormat.Text);
-                return this.makeNodeDate(aNode, s, aType);
+                return this.makeNodeData(aNode, s, aType);
             }
 
             private int indexOfNode(int aStartNodeIndex, int aTextIndex)
@@ -317,19 +310,17 @@ namespace valdavia.draft_preprocess.business.draft.document
 
             private void addNoTextNode(Node aNode, TNodeDataType aType)
             {
-                this.FParagraphData.Nodes.Add(this.makeNoTextNodeDate(aNode, aType));
+                this.FParagraphData.Nodes.Add(this.makeNoTextNodeData(aNode, aType));
             }
 
             private void addRunNode(Node aNode, TNodeDataType aType)
             {
-                // 1
-                this.FParagraphData.Nodes.Add(this.makeRunNodeDate(aNode as Run, aType));
+                this.FParagraphData.Nodes.Add(this.makeRunNodeData(aNode as Run, aType));
             }
 
             private void addTextNode(Node aNode, TNodeDataType aType)
             {
-                // 2
-                this.FParagraphData.Nodes.Add(this.makeTextNodeDate(aNode, aType));
+                this.FParagraphData.Nodes.Add(this.makeTextNodeData(aNode, aType));
             }
 
             #endregion
@@ -505,26 +496,25 @@ namespace valdavia.draft_preprocess.business.draft.document
             public void splitSentence()
             {
                 FParagraphData.Text = FTextBuilder.ToString();
-                FOwner.FNumber += TCalcTextWordNumber.wordNumber(FParagraphData.Text);
+                FOwner.FWordNumber += TCalcTextWordNumber.wordNumber(FParagraphData.Text);
 
                 #region 处理特殊的列表类型
 
                 if (FParagraphData.ListItem != null)
                 {
-                    TSentenceData s0 = new TSentenceData();
-                    s0.Type = TSentenceDataType.ParagraphListItem;
-                    s0.TransData.Orgin = FParagraphData.ListItem.Orgin;
-                    s0.Pos = 0;
-                    s0.Length = s0.TransData.Orgin.Length;
-                    FParagraphData.SentenceList.Add(s0);
-                    FOwner.FNumber += TCalcTextWordNumber.wordNumber(FParagraphData.ListItem.Orgin);
+                    TSentenceData listItemSentence = new TSentenceData();
+                    listItemSentence.Type = TSentenceDataType.ParagraphListItem;
+                    listItemSentence.TransData.Orgin = FParagraphData.ListItem.Orgin;
+                    listItemSentence.Pos = 0;
+                    listItemSentence.Length = listItemSentence.TransData.Orgin.Length;
+                    FParagraphData.SentenceList.Add(listItemSentence);
+                    FOwner.FWordNumber += TCalcTextWordNumber.wordNumber(FParagraphData.ListItem.Orgin);
                 }
 
                 #endregion
 
                 #region 切割句子
 
-                TSplitSentence.TSentence s1;
                 IList<TSplitSentence.TSentence> sentenceList;
                 int startNodeIndex;
                 int endNodeIndex;
@@ -535,24 +525,21 @@ namespace valdavia.draft_preprocess.business.draft.document
                 nodeCount = FParagraphData.Nodes.Count;
 
                 startNodeIndex = 0;
-                foreach (var v0 in sentenceList)
+                foreach (TSplitSentence.TSentence sentence in sentenceList)
                 {
-                    s1 = v0;
-                    if (s1.Length == 0)
+                    if (sentence.Length == 0)
                     {
                         continue;
                     }
 
-                    // 1
-                    endNodeIndex = this.indexOfNode(startNodeIndex, s1.Start);
+                    endNodeIndex = this.indexOfNode(startNodeIndex, sentence.Start);
                     if (endNodeIndex == -1)
                     {
                         continue;
                     }
                     startNodeIndex = endNodeIndex;
 
-                    // 2
-                    endNodeIndex = this.indexOfNode(startNodeIndex, s1.Start + s1.Length - 1);
+                    endNodeIndex = this.indexOfNode(startNodeIndex, sentence.Start + sentence.Length - 1);
                     if (endNodeIndex == -1)
                     {
                         continue;
@@ -562,14 +549,13 @@ namespace valdavia.draft_preprocess.business.draft.document
                         continue;
                     }
 
-                    // 3
                     TSentenceData s;
                     s = new TSentenceData();
                     s.Type = TSentenceDataType.ParagraphText;
-                    s.TransData.Orgin = s1.Text;
-                    s.TransData.NoNeedTrans = s1.IsSpace;
-                    s.Pos = s1.Start;
-                    s.Length = s1.Length;
+                    s.TransData.Orgin = sentence.Text;
+                    s.TransData.NoNeedTrans = sentence.IsSpace;
+                    s.Pos = sentence.Start;
+                    s.Length = sentence.Length;
                     s.NodePos = startNodeIndex;
                     s.NodeLength = endNodeIndex + 1 - startNodeIndex;
 
@@ -585,16 +571,16 @@ namespace valdavia.draft_preprocess.business.draft.document
             {
                 FOwner.doVisitSentence(this.FDocumentData, FParagraphData);
             }
-            internal void transSentenceOne()
+            internal void transSentenceReplace()
             {
                 #region ## 替换翻译
 
-                // 0 ListItem
+                // ListItem
                 if (FParagraphData.ListItem != null)
                 {
                     if (FParagraphData.ParagraphNode != null)
                     {
-                        // 1  清空对应的列表号
+                        // 清空对应的列表号
                         {
                             FDocumentData.DocumentBuilder.MoveTo(FParagraphData.ParagraphNode);
                             if (FParagraphData.ParagraphNode.HasChildNodes)
@@ -609,11 +595,9 @@ namespace valdavia.draft_preprocess.business.draft.document
                     }
                 }
 
-                // 1
                 foreach (TNodeData n in FParagraphData.Nodes)
                 {
-                    TNodeDataType d = n.Type;
-                    switch (d)
+                    switch (n.Type)
                     {
                         case TNodeDataType.FieldChar: // 移除
                         case TNodeDataType.TextInFieldCode: // 移除
@@ -628,7 +612,6 @@ namespace valdavia.draft_preprocess.business.draft.document
                         case TNodeDataType.Normal:
                         case TNodeDataType.TextInFieldResult:
                             {
-                                // 1
                                 switch (n.Node.NodeType)
                                 {
                                     case NodeType.Run:
@@ -645,9 +628,8 @@ namespace valdavia.draft_preprocess.business.draft.document
 
                                             #region # 移除全部的子节点
 
-                                            // 1
-                                            SmartTag tag1 = n.Node as SmartTag;
-                                            foreach (Node node in tag1)
+                                            SmartTag tag = n.Node as SmartTag;
+                                            foreach (Node node in tag)
                                             {
                                                 if (node.NodeType == NodeType.Run)
                                                 {
@@ -655,10 +637,9 @@ namespace valdavia.draft_preprocess.business.draft.document
                                                 }
                                             }
 
-                                            // 2
-                                            if (tag1.Count == 0)
+                                            if (tag.Count == 0)
                                             {
-                                                tag1.Remove();
+                                                tag.Remove();
                                             }
 
                                             #endregion
@@ -681,85 +662,83 @@ namespace valdavia.draft_preprocess.business.draft.document
                 #endregion
             }
 
-            internal void transSentenceTwo()
+            internal void transSentenceContrast()
             {
                 #region ## 插入翻译
 
-                // 0
                 {
                     FDocumentData.DocumentBuilder.MoveTo(FParagraphData.ParagraphNode);
                     string s = TStringUtils.@default(FParagraphData.Text);
-                    bool s1 = false;
-                    if (!s1)
+                    bool endsWithLineBreak = false;
+                    if (!endsWithLineBreak)
                     {
                         if (s.EndsWith(ControlChar.Cr))
                         {
-                            s1 = true;
+                            endsWithLineBreak = true;
                         }
                     }
-                    if (!s1)
+                    if (!endsWithLineBreak)
                     {
                         if (s.EndsWith(ControlChar.CrLf))
                         {
-                            s1 = true;
+                            endsWithLineBreak = true;
                         }
                     }
-                    if (!s1)
+                    if (!endsWithLineBreak)
                     {
                         if (s.EndsWith(ControlChar.Lf))
                         {
-                            s1 = true;
+                            endsWithLineBreak = true;
                         }
                     }
-                    if (!s1)
+                    if (!endsWithLineBreak)
                     {
                         if (s.EndsWith(ControlChar.LineBreak))
                         {
-                            s1 = true;
+                            endsWithLineBreak = true;
                         }
                     }
-                    if (!s1)
+                    if (!endsWithLineBreak)
                     {
                         FDocumentData.DocumentBuilder.Write(ControlChar.LineBreak);
                     }
                 }
 
-                // 1 ListItem
+                // ListItem
                 if (FParagraphData.ListItem != null)
                 {
                     if (FParagraphData.ParagraphNode != null)
                     {
-                        // 0  获取之后的一个节点
-                        Node node0;
-                        node0 = FParagraphData.ParagraphNode.FirstChild;
+                        // 获取之后的一个节点
+                        Node firstNode;
+                        firstNode = FParagraphData.ParagraphNode.FirstChild;
 
-                        // 1  清空对应的列表号
+                        // 清空对应的列表号
                         FDocumentData.DocumentBuilder.MoveTo(FParagraphData.ParagraphNode);
                         if (FParagraphData.ParagraphNode.HasChildNodes)
                         {
-                            FDocumentData.DocumentBuilder.MoveTo(node0);
+                            FDocumentData.DocumentBuilder.MoveTo(firstNode);
                         }
                         FDocumentData.DocumentBuilder.Write(string.Empty);
 
-                        // 2  以原格式插入节点
+                        // 以原格式插入节点
                         bool bNeedMakeNew = true;
-                        if (node0 != FParagraphData.ParagraphNode.FirstChild)
+                        if (firstNode != FParagraphData.ParagraphNode.FirstChild)
                         {
-                            // 1 copy
-                            Run run1 = FParagraphData.ParagraphNode.FirstChild as Run;
-                            if (run1 != null)
+                            // copy
+                            Run run = FParagraphData.ParagraphNode.FirstChild as Run;
+                            if (run != null)
                             {
-                                run1.Remove();
-                                this.setFontName(run1.Font);
-                                run1.Text = FParagraphData.ListItem.text();
-                                // 2
+                                run.Remove();
+                                this.setFontName(run.Font);
+                                run.Text = FParagraphData.ListItem.text();
                                 FDocumentData.DocumentBuilder.MoveTo(FParagraphData.ParagraphNode);
-                                FDocumentData.DocumentBuilder.InsertNode(run1);
+                                FDocumentData.DocumentBuilder.InsertNode(run);
                                 bNeedMakeNew = false;
                             }
                         }
 
-                        // 3 make new
+                        // make new
                         FDocumentData.DocumentBuilder.MoveTo(FParagraphData.ParagraphNode);
                         if (bNeedMakeNew)
                         {
@@ -773,35 +752,33 @@ namespace valdavia.draft_preprocess.business.draft.document
                 {
                     // 对比翻译时候， 不把域放入翻译之后，
                     // 因为域放在开头，插入时候会有问题
-                    TNodeDataType d = n.Type;
-                    switch (d)
+                    switch (n.Type)
                     {
                         case TNodeDataType.Normal:
                         case TNodeDataType.TextInFieldResult:
                             {
-                                // 1
                                 switch (n.Node.NodeType)
                                 {
                                     case NodeType.Run:
                                         {
-                                            Run node0;
-                                            node0 = n.Node.Clone(false) as Run;
-                                            this.setFontName(node0.Font);
-                                            node0.Text = n.TransText;
-                                            FDocumentData.DocumentBuilder.InsertNode(node0);
+                                            Run run;
+                                            run = n.Node.Clone(false) as Run;
+                                            this.setFontName(run.Font);
+                                            run.Text = n.TransText;
+                                            FDocumentData.DocumentBuilder.InsertNode(run);
                                             break;
                                         }
                                     case NodeType.SmartTag:
                                         {
-                                            SmartTag node0;
-                                            node0 = n.Node.Clone(true) as SmartTag;
-                                            FDocumentData.DocumentBuilder.InsertNode(node0);
+                                            SmartTag tag;
+                                            tag = n.Node.Clone(true) as SmartTag;
+                                            FDocumentData.DocumentBuilder.InsertNode(tag);
 
-                                            FDocumentData.DocumentBuilder.MoveTo(node0);
+                                            FDocumentData.DocumentBuilder.MoveTo(tag);
                                             this.setFontName(FDocumentData.DocumentBuilder.Font);
                                             FDocumentData.DocumentBuilder.Write(n.TransText);
 
-                                            node0.Remove();
+                                            tag.Remove();
 
                                             FDocumentData.DocumentBuilder.MoveTo(FParagraphData.ParagraphNode);
                                             break;
@@ -810,15 +787,15 @@ namespace valdavia.draft_preprocess.business.draft.document
                                         {
                                             #region # default
 
-                                            Node node0;
-                                            node0 = n.Node.Clone(true);
-                                            FDocumentData.DocumentBuilder.InsertNode(node0);
+                                            Node node;
+                                            node = n.Node.Clone(true);
+                                            FDocumentData.DocumentBuilder.InsertNode(node);
 
-                                            FDocumentData.DocumentBuilder.MoveTo(node0);
+                                            FDocumentData.DocumentBuilder.MoveTo(node);
                                             this.setFontName(FDocumentData.DocumentBuilder.Font);
                                             FDocumentData.DocumentBuilder.Write(n.TransText);
 
-                                            node0.Remove();
+                                            node.Remove();
 
                                             FDocumentData.DocumentBuilder.MoveTo(FParagraphData.ParagraphNode);
 
@@ -859,11 +836,9 @@ namespace valdavia.draft_preprocess.business.draft.document
             {
                 case NodeType.FieldStart:
                     {
-                        // 1
                         TFieldData fieldData = new TFieldData();
                         fieldData.Type = aField.FieldType;
                         fieldData.Level = aDocumentData.FieldData == null ? 0 : aDocumentData.FieldData.Level + 1;
-                        // 2
                         fieldData.Parent = aDocumentData.FieldData;
                         if (fieldData.Parent != null)
                         {
@@ -873,13 +848,11 @@ namespace valdavia.draft_preprocess.business.draft.document
                         {
                             fieldData.SkipSentence = this.FSkipFieldList.Contains(fieldData.Type);
                         }
-                        // 3
                         if (string.IsNullOrEmpty(aField.GetField().Result))
                         {
                             fieldData.NoResult = true;
                         }
 
-                        // =
                         aDocumentData.FieldData = fieldData;
                         break;
                     }
@@ -904,7 +877,7 @@ namespace valdavia.draft_preprocess.business.draft.document
         }
 
         #endregion
-        #region ## ITransEngine
+        #region ## TDraftDocumentWorker
 
         internal override void visitSentence(string aDocFileName,
             TDraftDocumentWorker.TVisitSentenceFunc aVisitFunc,
@@ -918,13 +891,11 @@ namespace valdavia.draft_preprocess.business.draft.document
 
             documentData.Document.UpdateListLabels();
 
-            // 0
             if (aStartFunc != null)
             {
                 aStartFunc(documentData);
             }
 
-            // 1
             this.doNode(documentData, documentData.Document);
 
             if (aComplateFunc != null)
@@ -938,13 +909,12 @@ namespace valdavia.draft_preprocess.business.draft.document
             ISentenceData aSentenceData,
             string aText)
         {
-            TParagraphData d0 = aParagraphData as TParagraphData;
-            TSentenceData d1 = aSentenceData as TSentenceData;
+            TParagraphData paragraphData = aParagraphData as TParagraphData;
+            TSentenceData sentenceData = aSentenceData as TSentenceData;
 
-            d0.Transed = true;
-            d1.TransData.Transed = true;
-            // 1
-            d1.TransData.Trans = TStringUtils.@default(aText);
+            paragraphData.Transed = true;
+            sentenceData.TransData.Transed = true;
+            sentenceData.TransData.Trans = TStringUtils.@default(aText);
         }
 
         internal override void saveDocment(IDocumentData aDocmentData, string aDocFileName)
@@ -961,14 +931,14 @@ namespace valdavia.draft_preprocess.business.draft.document
     {
         public static void regedit()
         {
-            TSupportDraftFileFormat t = TSupportDraftFileFormat.instance();
+            TSupportDraftFileFormat draftFileFormat = TSupportDraftFileFormat.instance();
             string mimeType = "application/msword";
             Type classType = typeof(TAsposeWordDraftWorker);
 
-            t.regeditMimeType(mimeType, "Word 文档");
-            t.regeditClass(classType, (int aLang) => { return new TAsposeWordDraftWorker(aLang); });
-            t.regedit("docx", mimeType, classType);
-            t.regedit("doc", mimeType, classType);
+            draftFileFormat.regeditMimeType(mimeType, "Word 文档");
+            draftFileFormat.regeditClass(classType, (int aLang) => { return new TAsposeWordDraftWorker(aLang); });
+            draftFileFormat.regedit("docx", mimeType, classType);
+            draftFileFormat.regedit("doc", mimeType, classType);
         }
     }
 }

@@ -64,14 +64,12 @@ namespace valdavia.draft_preprocess.com {
 		}
 
 		public int createCorpusLib(string aName, string aClientName, string aMemo, int aOrginLang, int aTransLang) {
-			int mResult = THuoYunManager.Instance.createCorpusLib(aName, aClientName, aMemo, aOrginLang, aTransLang);
-			return mResult;
+			return THuoYunManager.Instance.createCorpusLib(aName, aClientName, aMemo, aOrginLang, aTransLang);
 		}
 
 		public bool addCorpusLib(int aLibId, string aName, string aClientName, string aMemo, int aOrginLang, int aTransLang, string aSentences) {
 			List<string> mSentences = TComLibraryUtils.stringListFromJson(aSentences);
-			var mResult = THuoYunManager.Instance.addCorpusLib(aLibId, aName, aClientName, aMemo, aOrginLang, aTransLang, mSentences);
-			return mResult;
+			return THuoYunManager.Instance.addCorpusLib(aLibId, aName, aClientName, aMemo, aOrginLang, aTransLang, mSentences);
 		}
 
 		public void syncLib(string aLibId, bool aIsTerm) {
@@ -102,10 +100,9 @@ namespace valdavia.draft_preprocess.com {
 			if (aInterface == null) {
 				TCalcTextWordNumber.setCalcWordNumberFunc(null);
 			} else {
-				var mInterface = aInterface;
 				TCalcTextWordNumber.setCalcWordNumberFunc(
 					(string aText) => {
-						return mInterface.calc(aText);
+						return aInterface.calc(aText);
 					});
 			}
 		}
@@ -116,11 +113,10 @@ namespace valdavia.draft_preprocess.com {
 
 		public string readDocument(string aFileName, int aLang) {
 			try {
-			string mFileName = aFileName;
-			string mExt = Path.GetExtension(mFileName);
-			var mWorder = TSupportDraftFileFormat.instance().createDraftDocumentWorker(mExt, aLang);
+			string mExt = Path.GetExtension(aFileName);
+			var mWorker = TSupportDraftFileFormat.instance().createDraftDocumentWorker(mExt, aLang);
 			StringBuilder mSb = new StringBuilder();
-			mWorder.visitSentence(aFileName,
+			mWorker.visitSentence(aFileName,
 				(TDraftDocumentWorker.IDocumentData aDocmentData, TDraftDocumentWorker.IParagraphData aParagraphData, TDraftDocumentWorker.ISentenceData aSentenceData) => {
 					if (string.IsNullOrEmpty(aSentenceData.Sentence)) {
 						return;

@@ -25,8 +25,7 @@ namespace valdavia.draft_preprocess.business.corpus
                 );
 
             NameValueCollection collection = valdavia.draft_preprocess.business.utils.UrlUtility.ParseQueryString(aUri.Query);
-            TCorpusWorker result = factory.Create(collection, aOrginLang, aTransLang);
-            return result;
+            return factory.Create(collection, aOrginLang, aTransLang);
         }
     }
 }

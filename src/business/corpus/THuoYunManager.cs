@@ -46,8 +46,8 @@ namespace valdavia.draft_preprocess.business.corpus
         [DllImport("kernel32.dll", SetLastError = true)]
         static extern bool FreeLibrary(Int32 hModule);
 
-        private Delegate loadFunc(Int32 aModel, string aFuncName, Type aType) {
-            IntPtr mPtr = GetProcAddress(aModel, aFuncName);
+        private Delegate loadFunc(Int32 aModule, string aFuncName, Type aType) {
+            IntPtr mPtr = GetProcAddress(aModule, aFuncName);
             if (mPtr == IntPtr.Zero)
             {
                 throw new ApplicationException("加载火云译客失败！(" + Marshal.GetLastWin32Error() + ")");
@@ -472,19 +472,19 @@ namespace valdavia.draft_preprocess.business.corpus
                         throw new ApplicationException("火云译客添加库失败！");
                     }
 
-                    bool aRet;
+                    bool mRet;
                     if (mTexts.Count > 0)
                     {
-                        aRet = FBatchAddCorpusFunc(FHandle, mLibId, os_xms, mTexts.ToString());
+                        mRet = FBatchAddCorpusFunc(FHandle, mLibId, os_xms, mTexts.ToString());
                     }
                     else
                     {
-                        aRet = true;
+                        mRet = true;
                     }
 
                     Trace.WriteLine(String.Format("addTermCorpus  end : {0: yyyyMMdd HHmmss.fff}", DateTime.Now));
 
-                    return aRet;
+                    return mRet;
                 }
                 catch (System.Exception e)
                 {

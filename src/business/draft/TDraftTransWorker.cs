@@ -96,14 +96,13 @@ namespace valdavia.draft_preprocess.business.draft
 
       internal void addOrginTransSentenceOfClone(TOrginTransSentence aData)
       {
-        TOrginTransSentence mCloneData = aData;
-        if (!string.IsNullOrEmpty(mCloneData.Md5) && !this.FMd5Map.ContainsKey(mCloneData.Md5))
+        if (!string.IsNullOrEmpty(aData.Md5) && !this.FMd5Map.ContainsKey(aData.Md5))
         {
-          this.FMd5Map.Add(mCloneData.Md5, mCloneData);
+          this.FMd5Map.Add(aData.Md5, aData);
         }
-        if (!string.IsNullOrEmpty(mCloneData.Orgin) && !this.FOrginMap.ContainsKey(mCloneData.Orgin))
+        if (!string.IsNullOrEmpty(aData.Orgin) && !this.FOrginMap.ContainsKey(aData.Orgin))
         {
-          this.FOrginMap.Add(mCloneData.Orgin, mCloneData);
+          this.FOrginMap.Add(aData.Orgin, aData);
         }
       }
 
@@ -537,17 +536,17 @@ namespace valdavia.draft_preprocess.business.draft
     }
     #endregion
 
-    private sealed class TMakeOrginTransSentenceDictionaryList_Class1
+    private sealed class TOrginTransSentenceListItem
     {
-      public bool Item1;
-      public TOrginTransSentenceList Item2;
-      public TDraftFileNameUtils.TDraftFileName Item3;
+      public bool Handled;
+      public TOrginTransSentenceList OtsList;
+      public TDraftFileNameUtils.TDraftFileName DraftFileName;
 
-      public TMakeOrginTransSentenceDictionaryList_Class1(bool aItem1, TOrginTransSentenceList aItem2, TDraftFileNameUtils.TDraftFileName aItem3)
+      public TOrginTransSentenceListItem(bool aHandled, TOrginTransSentenceList aOtsList, TDraftFileNameUtils.TDraftFileName aDraftFileName)
       {
-        this.Item1 = aItem1;
-        this.Item2 = aItem2;
-        this.Item3 = aItem3;
+        this.Handled = aHandled;
+        this.OtsList = aOtsList;
+        this.DraftFileName = aDraftFileName;
       }
     }
 
@@ -555,25 +554,25 @@ namespace valdavia.draft_preprocess.business.draft
 
     private void forEachSentenceList(string aOrginDraftFileName, Action<TOrginTransSentenceList> aProc)
     {
-      List<TMakeOrginTransSentenceDictionaryList_Class1> mOtslList = new List<TMakeOrginTransSentenceDictionaryList_Class1>(this.FOtslList.Count);
+      List<TOrginTransSentenceListItem> mOtslList = new List<TOrginTransSentenceListItem>(this.FOtslList.Count);
       foreach (TOrginTransSentenceList mValue in this.FOtslList)
       {
-        mOtslList.Add(new TMakeOrginTransSentenceDictionaryList_Class1(false, mValue, null));
+        mOtslList.Add(new TOrginTransSentenceListItem(false, mValue, null));
       }
       Action<Predicate<TDraftFileNameUtils.TDraftFileName>> mHandleFunc = (Predicate<TDraftFileNameUtils.TDraftFileName> aPredicate) =>
       {
-        foreach (TMakeOrginTransSentenceDictionaryList_Class1 mValue in mOtslList)
+        foreach (TOrginTransSentenceListItem mValue in mOtslList)
         {
-          if (!mValue.Item1)
+          if (!mValue.Handled)
           {
-            if (mValue.Item3 == null)
+            if (mValue.DraftFileName == null)
             {
-              mValue.Item3 = TDraftFileNameUtils.parse(mValue.Item2.FileName, TDraftFileNameUtils.TParseMode.OnlyWrdTd);
+              mValue.DraftFileName = TDraftFileNameUtils.parse(mValue.OtsList.FileName, TDraftFileNameUtils.TParseMode.OnlyWrdTd);
             }
-            if (aPredicate(mValue.Item3))
+            if (aPredicate(mValue.DraftFileName))
             {
-              aProc(mValue.Item2);
-              mValue.Item1 = true;
+              aProc(mValue.OtsList);
+              mValue.Handled = true;
             }
           }
         }
@@ -711,17 +710,17 @@ namespace valdavia.draft_preprocess.business.draft
 
         string mSourceFileNameWithNoExt = Path.GetFileNameWithoutExtension(aOtsl.FileName);
 
-        string mResultFileName1;
+        string mResultFileName;
         if (aOption.Merge)
         {
           // 合并时
           if (aOption.SaveFilenameNoSuffix)
           {
-            mResultFileName1 = mSourceFileNameWithNoExt;
+            mResultFileName = mSourceFileNameWithNoExt;
           }
           else
           {
-            mResultFileName1 = string.Format("{0}_merge", mSourceFileNameWithNoExt);
+            mResultFileName = string.Format("{0}_merge", mSourceFileNameWithNoExt);
           }
         }
         else
@@ -742,31 +741,31 @@ namespace valdavia.draft_preprocess.business.draft
           }
           if (mFileNameMap[mResultPath])
           {
-            mResultFileName1 = string.Format("{0}_{1}", mSourceFileNameWithNoExt, aOtsl.Md5);
+            mResultFileName = string.Format("{0}_{1}", mSourceFileNameWithNoExt, aOtsl.Md5);
           }
           else
           {
-            mResultFileName1 = mSourceFileNameWithNoExt;
+            mResultFileName = mSourceFileNameWithNoExt;
           }
         }
 
         if (aOtsl.SplitIndex != 0)
         {
-          mResultFileName1 = string.Format("{0}_{1}",
-                                          mResultFileName1,
+          mResultFileName = string.Format("{0}_{1}",
+                                          mResultFileName,
                                           aOtsl.SplitIndex);
         }
 
         if (aOption.SaveFilenameNoSuffix)
         {
-          mResultFileName1 += ".docx";
+          mResultFileName += ".docx";
         }
         else
         {
-          mResultFileName1 += "_wtd.docx";
+          mResultFileName += "_wtd.docx";
         }
-        mResultFileName1 = Path.Combine(mFileDir, mResultFileName1);
-        return mResultFileName1;
+        mResultFileName = Path.Combine(mFileDir, mResultFileName);
+        return mResultFileName;
       };
 
       Document mTemplateDoc = new Document(mTemplateFileName);
@@ -801,7 +800,6 @@ namespace valdavia.draft_preprocess.business.draft
 
     private void loadFromWordFile(string aTransDrafeFileName, TWtdOption aOption)
     {
-      Document mDoc = new Document(aTransDrafeFileName);
       Table mTable = new Document(aTransDrafeFileName).GetChild(NodeType.Table, 0, true) as Table;
       if (mTable == null)
       {
@@ -848,7 +846,6 @@ namespace valdavia.draft_preprocess.business.draft
 
     private void loadFromTradosWordFile(string aTransDrafeFileName, TWtdOption aOption)
     {
-      Document mDoc = new Document(aTransDrafeFileName);
       Table mTable = new Document(aTransDrafeFileName).GetChild(NodeType.Table, 0, true) as Table;
       if (mTable == null)
       {
@@ -1075,7 +1072,7 @@ namespace valdavia.draft_preprocess.business.draft
     {
       return "译稿或语料文档(*.docx;*.review.docx;*.review.doc;*.tmx)|*.docx;*.review.docx;*.review.doc;*.tmx" + 
         "|译稿文档(*.docx)|*.docx" + 
-        "|TRDOS 译稿文档(*.review.docx;*.review.doc)|*.review.docx;*.review.doc" + 
+        "|TRADOS 译稿文档(*.review.docx;*.review.doc)|*.review.docx;*.review.doc" + 
         "|TMX 语料文档(*.tmx)|*.tmx";
     }
 

@@ -128,9 +128,9 @@ namespace valdavia.draft_preprocess.business.draft
                           lAnalyzeWorker.updateTotalOrginDraftTransAnalyzeData();
 
                       }
-                      catch (Exception eee)
+                      catch (Exception ex)
                       {
-                           lTotalOrginDraftTransAnalyzeData.appendError(eee.Message);
+                           lTotalOrginDraftTransAnalyzeData.appendError(ex.Message);
                           lAnalyzeWorker.setTotalOrginDraftTransAnalyzeData(lTotalOrginDraftTransAnalyzeData);
                           lAnalyzeWorker.updateTotalOrginDraftTransAnalyzeData();
                       }
@@ -144,9 +144,9 @@ namespace valdavia.draft_preprocess.business.draft
                       lAnalyzeWorker.saveAllOrginDraftTransAnalyzeToFile(aOption);
 
                   }
-                  catch (Exception eee)
+                  catch (Exception ex)
                   {
-                      lTotalOrginDraftTransAnalyzeData.appendError(eee.Message);
+                      lTotalOrginDraftTransAnalyzeData.appendError(ex.Message);
                       lAnalyzeWorker.setTotalOrginDraftTransAnalyzeData(lTotalOrginDraftTransAnalyzeData);
 
                       lAnalyzeWorker.updateTotalOrginDraftTransAnalyzeData();
@@ -274,14 +274,14 @@ namespace valdavia.draft_preprocess.business.draft
 
             string lFdMode = aOption.asString("fd_mode", "replace");
 
-            TDraftDocumentWorker.TDocumentTransMode lFinalDraftModel = TDraftDocumentWorker.TDocumentTransMode.ReplaceTrans;
+            TDraftDocumentWorker.TDocumentTransMode lFinalDraftMode = TDraftDocumentWorker.TDocumentTransMode.ReplaceTrans;
             if (lFdMode == "replace")
             {
-                lFinalDraftModel = TDraftDocumentWorker.TDocumentTransMode.ReplaceTrans;
+                lFinalDraftMode = TDraftDocumentWorker.TDocumentTransMode.ReplaceTrans;
             }
             else if (lFdMode == "contrast")
             {
-                lFinalDraftModel = TDraftDocumentWorker.TDocumentTransMode.ContrastTrans;
+                lFinalDraftMode = TDraftDocumentWorker.TDocumentTransMode.ContrastTrans;
             }
 
             string lFinalDraftTransFontName = aOption.asString("fd_trans_font_name", "");
@@ -342,7 +342,7 @@ namespace valdavia.draft_preprocess.business.draft
                 }
                 , aDocmentData =>
                 {
-                    aDocmentData.setTransMode(lFinalDraftModel);
+                    aDocmentData.setTransMode(lFinalDraftMode);
                     aDocmentData.setTransFontName(lFinalDraftTransFontName);
                 }
                 , aDocmentData => lDraftDocumentWorker.saveDocment(aDocmentData, aFinalDraftFileName)

@@ -72,15 +72,15 @@ namespace valdavia.draft_preprocess.business.draft
 
                     if (aSentenceData.IsNoLang) return;
 
-                    TDraftTransWorker.TOrginTransSentence.TBuilder lOtsbBuiler = new TDraftTransWorker.TOrginTransSentence.TBuilder();
-                    lOtsbBuiler.setOrgin(aSentenceData.Sentence);
-                    lOtsbBuiler.handleMd5();
+                    TDraftTransWorker.TOrginTransSentence.TBuilder lOtsBuilder = new TDraftTransWorker.TOrginTransSentence.TBuilder();
+                    lOtsBuilder.setOrgin(aSentenceData.Sentence);
+                    lOtsBuilder.handleMd5();
                     if (aCorpusData.DefaultCorpusWorker != null)
                     {
                         TCorpus lFind = aCorpusData.DefaultCorpusWorker.query(aSentenceData.Sentence);
                         if (lFind != null)
                         {
-                            lOtsbBuiler.addCorpusTrans(aCorpusData.DefaultUri, lFind);
+                            lOtsBuilder.addCorpusTrans(aCorpusData.DefaultUri, lFind);
                             if (lFind.HasTrans)
                             {
                                 aOrginDraftAnalyzeData.CorpusNumber++;
@@ -110,7 +110,7 @@ namespace valdavia.draft_preprocess.business.draft
                             aOrginDraftAnalyzeData.TermNumber += lFind.termCount();
                         }
                     }
-                    lOtsList.appendSentence(lOtsbBuiler.Immutable);
+                    lOtsList.appendSentence(lOtsBuilder.Immutable);
                 }
                 , null
                 , null
@@ -200,8 +200,8 @@ namespace valdavia.draft_preprocess.business.draft
             if (!string.IsNullOrEmpty(lCorpusUri))
             {
                 Uri lUri = new Uri(lCorpusUri);
-                TCorpusWorkerManager lCorpusWorkerWorker = new TCorpusWorkerManager();
-                lDefCorpusWorker = lCorpusWorkerWorker.makeCorpusWorker(lUri, lOdLang, lWtdLang);
+                TCorpusWorkerManager lCorpusWorkerManager = new TCorpusWorkerManager();
+                lDefCorpusWorker = lCorpusWorkerManager.makeCorpusWorker(lUri, lOdLang, lWtdLang);
             }
             TCorpusData lCorpusData = new TCorpusData(lDefCorpusWorker);
 

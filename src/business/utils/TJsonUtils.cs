@@ -3,9 +3,9 @@ using Newtonsoft.Json.Linq;
 namespace valdavia.draft_preprocess.business.utils {
 	public static class TJsonUtils {
 		public static JToken jsonDefaultValue(this JObject aJson, string aName, JToken aDefault) {
-			JToken FLib;
-			if (aJson.TryGetValue(aName, out FLib)) {
-				return FLib;
+			JToken mValue;
+			if (aJson.TryGetValue(aName, out mValue)) {
+				return mValue;
 			} else {
 				return aDefault;
 			}

@@ -11,7 +11,7 @@ using valdavia.draft_preprocess.business.utils;
 
 namespace valdavia.draft_preprocess.business.draft.document {
     /// <summary>
-    /// Spose excel文件的草稿处理者。
+    /// Aspose excel文件的草稿处理者。
     /// </summary>
     internal sealed class TAsposeExcelDraftWorker : TDraftDocumentWorker {
         static TAsposeExcelDraftWorker() { TAsposeUtils.doExcelLicense(); }
@@ -216,15 +216,15 @@ namespace valdavia.draft_preprocess.business.draft.document {
         }
 
         internal override void replaceSentenct(IDocumentData aDocmentData, TDraftDocumentWorker.IParagraphData aParagraphData, TDraftDocumentWorker.ISentenceData aSentenceData, String aText) {
-            TParagraphData wParagraphData = (Object)aParagraphData as TParagraphData;
-            TSentenceData wSentenceData = (Object)aSentenceData as TSentenceData;
+            TParagraphData wParagraphData = aParagraphData as TParagraphData;
+            TSentenceData wSentenceData = aSentenceData as TSentenceData;
             wParagraphData.Transed = true;
             wSentenceData.TransData.Transed = true;
             wSentenceData.TransData.Trans = TStringUtils.@default(aText);
         }
 
         internal override void saveDocment(IDocumentData aDocmentData, String aDocFileName) {
-            TDocumentData wDocumentData = (Object)aDocmentData as TDocumentData;
+            TDocumentData wDocumentData = aDocmentData as TDocumentData;
             this.createFileDir(aDocFileName);
             wDocumentData.Book.Save(aDocFileName);
         }

@@ -112,7 +112,7 @@ namespace valdavia.draft_preprocess.business.draft.document
             {
                 string ext = "*." + FExtMimeList[i];
                 string mimeType = FExtMimeList[i + 1];
-                string typeName = FExtMimeList[i + 2];
+                string typeName = FExtMimeList[i + TYPE_NAME_OFFSET];
                 if (string.IsNullOrEmpty(className) || className == typeName)
                 {
                     mimeTypeExtListMap[string.Empty].Add(ext);

@@ -28,18 +28,18 @@ namespace valdavia.draft_preprocess.business.draft.nlp
                     continue;
                 }
 
-                string lHandleText2 = item.Text;
-                if (lHandleText2 == null || lHandleText2.Length == 0)
+                string lText = item.Text;
+                if (lText == null || lText.Length == 0)
                 {
                     rRet.Add(new TSentence(item.Start, item.Length, item.Text, false));
                     continue;
                 }
 
-                int lTextLen = lHandleText2.Length;
+                int lTextLen = lText.Length;
                 int lTextFirstNoSpaceIndex = lTextLen;
                 for (int i = 0; i < lTextFirstNoSpaceIndex; i++)
                 {
-                    if (isSpaceChar(lHandleText2[i]))
+                    if (isSpaceChar(lText[i]))
                     {
                         continue;
                     }
@@ -50,7 +50,7 @@ namespace valdavia.draft_preprocess.business.draft.nlp
                 int lTextLastNoSpaceIndex = lTextFirstNoSpaceIndex;
                 for (int i = lTextLen - 1; i >= lTextFirstNoSpaceIndex; i--)
                 {
-                    if (isSpaceChar(lHandleText2[i]))
+                    if (isSpaceChar(lText[i]))
                     {
                         continue;
                     }
@@ -67,19 +67,19 @@ namespace valdavia.draft_preprocess.business.draft.nlp
                 if (lTextFirstNoSpaceIndex > 0)
                 {
                     int lFirstLen = lTextFirstNoSpaceIndex;
-                    string lFirstText = lHandleText2.Substring(0, lFirstLen);
+                    string lFirstText = lText.Substring(0, lFirstLen);
                     rRet.Add(new TSentence(item.Start, lFirstLen, lFirstText, true));
                 }
                 if (lTextLastNoSpaceIndex > lTextFirstNoSpaceIndex)
                 {
                     int lMidLen = lTextLastNoSpaceIndex - lTextFirstNoSpaceIndex;
-                    string lMidText = lHandleText2.Substring(lTextFirstNoSpaceIndex, lMidLen);
+                    string lMidText = lText.Substring(lTextFirstNoSpaceIndex, lMidLen);
                     rRet.Add(new TSentence(item.Start + lTextFirstNoSpaceIndex, lMidLen, lMidText, false));
                 }
                 if (lTextLastNoSpaceIndex < lTextLen)
                 {
                     int lLastLen = lTextLen - lTextLastNoSpaceIndex;
-                    string lLastText = lHandleText2.Substring(lTextLastNoSpaceIndex, lLastLen);
+                    string lLastText = lText.Substring(lTextLastNoSpaceIndex, lLastLen);
                     rRet.Add(new TSentence(item.Start + lTextLastNoSpaceIndex, lLastLen, lLastText, true));
                 }
             }

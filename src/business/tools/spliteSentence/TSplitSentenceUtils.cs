@@ -86,23 +86,23 @@ namespace valdavia.draft_preprocess.business.tools.spliteSentence
 			//添加换行符
 			sb.Append("\r\n|\r|\n|\f|\v|\t");
 			
-			List<string> sgn3s = aConfig.SplitDelimitedText;
-			if (sgn3s.Count > 0)
+			List<string> signals = aConfig.SplitDelimitedText;
+			if (signals.Count > 0)
 			{
 				sb.Append("|");//添加分隔符
 				if (!aConfig.isDoubleWord())
 				{
 					sb.Append("((");
 				}
-				for (int i = 0; i < sgn3s.Count; i++)
+				for (int i = 0; i < signals.Count; i++)
 				{
-					string signal = sgn3s[i];
+					string signal = signals[i];
 					if (signal.StartsWith("?") || signal.StartsWith("."))
 					{
 						signal = "\\" + signal;
 					}
 					sb.Append(signal);
-					if (i != sgn3s.Count - 1)
+					if (i != signals.Count - 1)
 					{
 						sb.Append("|");
 					}

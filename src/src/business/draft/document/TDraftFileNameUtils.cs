@@ -42,31 +42,31 @@ namespace valdavia.draft_preprocess.src.business.draft.document {
 		private static readonly Regex cSplitFileNameRegex = new Regex(@"^(.+?)(?:_([A-Z0-9]{32}))?(?:_([0-9]+?))?(?:_(od|wtd|td|fd|wtda|fda|odfda))?$");
 
 		public static TDraftFileName parse(string aFileName, TParseMode aMode) {
-			TDraftFileName FResult = new TDraftFileName();
+			TDraftFileName mResult = new TDraftFileName();
 			if (string.IsNullOrEmpty(aFileName)) {
-				return FResult;
+				return mResult;
 			}
-			FResult.FileName = aFileName.@default();
-			FResult.Directory = string.IsNullOrEmpty(aFileName) ? string.Empty : Path.GetDirectoryName(aFileName).@default();
-			FResult.BaseName = string.IsNullOrEmpty(aFileName) ? string.Empty : Path.GetFileNameWithoutExtension(aFileName).@default();
-			FResult.Ext = string.IsNullOrEmpty(aFileName) ? string.Empty : Path.GetExtension(aFileName).@default();
-			if (FResult.Ext.Length > 0 && FResult.Ext[0] == '.') {
-				FResult.Ext = FResult.Ext.Substring(1).@default();
+			mResult.FileName = aFileName.@default();
+			mResult.Directory = string.IsNullOrEmpty(aFileName) ? string.Empty : Path.GetDirectoryName(aFileName).@default();
+			mResult.BaseName = string.IsNullOrEmpty(aFileName) ? string.Empty : Path.GetFileNameWithoutExtension(aFileName).@default();
+			mResult.Ext = string.IsNullOrEmpty(aFileName) ? string.Empty : Path.GetExtension(aFileName).@default();
+			if (mResult.Ext.Length > 0 && mResult.Ext[0] == '.') {
+				mResult.Ext = mResult.Ext.Substring(1).@default();
 			}
 
-			Match mBaseMatch = cSplitFileNameRegex.Match(FResult.BaseName);
+			Match mBaseMatch = cSplitFileNameRegex.Match(mResult.BaseName);
 			if (!mBaseMatch.Success) {
-				return FResult;
+				return mResult;
 			}
 
 			string mType = mBaseMatch.Groups[4].Value.@default();
 			if (string.IsNullOrEmpty(mType)) {
-				return FResult;
+				return mResult;
 			}
 
 			if (mType == "wtda" || mType == "fda" || mType == "odfda") {
-				if (FResult.Ext.ToLower() != "txt") {
-					return FResult;
+				if (mResult.Ext.ToLower() != "txt") {
+					return mResult;
 				}
 			}
 
@@ -95,13 +95,13 @@ namespace valdavia.draft_preprocess.src.business.draft.document {
 				break;
 			}
 			if (mVaild) {
-				FResult.BaseName = mBaseMatch.Groups[1].Value.@default();
-				FResult.Md5 = mBaseMatch.Groups[2].Value.@default();
-				FResult.SplitIndex = mBaseMatch.Groups[3].Value.@default();
-				FResult.Type = mType;
+				mResult.BaseName = mBaseMatch.Groups[1].Value.@default();
+				mResult.Md5 = mBaseMatch.Groups[2].Value.@default();
+				mResult.SplitIndex = mBaseMatch.Groups[3].Value.@default();
+				mResult.Type = mType;
 			}
 
-			return FResult;
+			return mResult;
 		}
 
 		internal static string make(TDraftFileName aDraftFileName) {

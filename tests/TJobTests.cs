@@ -110,6 +110,9 @@ namespace valdavia.draft_preprocess.tests
             Assert.Equal(new[] { "Hello world.", "Dr. Smith came home.", "Hello world.", "Page", "Written by Jane Doe",
                 "1.", "First item.", "2.", "Second item.", "a)", "Lettered item.", "Cell text.", "2024-01-01" },
                 read(copy("sample.docx"), 1033));
+            // 换行符按回车换行切句；读不了的文档报错，而不是当作空文档
+            Assert.DoesNotContain("\v", FLibrary.readDocument(copy("linebreak.docx"), 1033));
+            Assert.Throws<FileNotFoundException>(() => FLibrary.readDocument(Path.Combine(FDir, "missing.docx"), 1033));
         }
 
         [Fact]
@@ -136,6 +139,8 @@ namespace valdavia.draft_preprocess.tests
 
             mItems = load(tmx("a.tmx", "Only source.", null, "One.", "一。"));
             Assert.Equal(new[] { "", "一。" }, mItems.Select(i => i[2]));
+            // 读完的 TMX 已关闭，别的程序可以独占打开
+            File.Open(Path.Combine(FDir, "a.tmx"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
         [Fact]

@@ -108,6 +108,7 @@ namespace valdavia.draft_preprocess.tests
             Assert.Equal("2.3 销售数据", mList.findTrans("2.3 Sales data"));
             Assert.Equal("图2-4 销售图", mList.findTrans("图2-4 Sales chart"));
             Assert.Null(mList.findTrans("2.3 Other data"));
+            Assert.Null(mList.findTrans("2-3 Sales data"));
         }
 
         [Fact]

@@ -6,7 +6,7 @@ namespace valdavia.draft_preprocess.business {
 		private static readonly string cHexChar = "0123456789ABCDEF";
 
 		public static string md5(string aStr) {
-			MD5 mHash = new MD5CryptoServiceProvider();
+			using MD5 mHash = new MD5CryptoServiceProvider();
 			var mBytes = Encoding.UTF8.GetBytes(aStr);
 			var mMd5Bytes = mHash.ComputeHash(mBytes);
 

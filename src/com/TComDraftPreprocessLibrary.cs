@@ -125,7 +125,7 @@ namespace valdavia.draft_preprocess.com {
 				}, null, null);
 			return mSb.ToString();
 			} catch (System.Exception) {
-				return string.Empty;
+				throw;
 			}
 		}
 	}

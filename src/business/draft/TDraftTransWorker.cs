@@ -157,7 +157,7 @@ namespace valdavia.draft_preprocess.business.draft
       internal List<TOrginTransSentenceDictionary> FList = new List<TOrginTransSentenceDictionary>();
       // 表格名称, 或表格名称+汉字(0个或以上)
       // 图片名称, 或图片名称+汉字(0个或以上)
-      internal Regex FTeshuRegex = new Regex(@"^((?:[0-9]+(?:.[0-9]+)+ )|(?:图[0-9]+(?:-[0-9]+)+ )|(?:表[0-9]+(?:-[0-9]+)+ ))(.*)$");
+      internal Regex FTeshuRegex = new Regex(@"^((?:[0-9]+(?:\.[0-9]+)+ )|(?:图[0-9]+(?:-[0-9]+)+ )|(?:表[0-9]+(?:-[0-9]+)+ ))(.*)$");
 
       internal void appendDraftSentenceData(TOrginTransSentenceList aOrginTransSentenceList)
       {
@@ -904,8 +904,10 @@ namespace valdavia.draft_preprocess.business.draft
       XmlDocument mDoc = new XmlDocument();
       XmlReaderSettings mSettings = new XmlReaderSettings();
       mSettings.IgnoreComments = true;
-      XmlReader mReader = XmlReader.Create(aTransDrafeFileName, mSettings);
-      mDoc.Load(mReader);
+      using (XmlReader mReader = XmlReader.Create(aTransDrafeFileName, mSettings))
+      {
+        mDoc.Load(mReader);
+      }
 
       XmlNode mRootNode = mDoc.SelectSingleNode("tmx");
       if (mRootNode == null)

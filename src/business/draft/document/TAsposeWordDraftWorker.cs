@@ -127,7 +127,7 @@ namespace valdavia.draft_preprocess.business.draft.document
                     return "<null>";
                 }
 
-                return string.Format("'{0}' ; {1} ; {1},{2} ; {3}", Node == null ? "<null>" : Node.GetText(), Type, TextPos, TextLength, Node == null ? "<null>" : Node.NodeType.ToString());
+                return string.Format("'{0}' ; {1} ; {2},{3} ; {4}", Node == null ? "<null>" : Node.GetText(), Type, TextPos, TextLength, Node == null ? "<null>" : Node.NodeType.ToString());
             }
         }
 
@@ -258,7 +258,7 @@ namespace valdavia.draft_preprocess.business.draft.document
                 };
 
                 string s = TStringUtils.@default(aText);
-                s.Replace(ControlChar.LineBreak, ControlChar.CrLf);
+                s = s.Replace(ControlChar.LineBreak, ControlChar.CrLf);
                 d.TextLength = s.Length;
                 if (d.TextLength > 0)
                 {

@@ -184,6 +184,7 @@ namespace valdavia.draft_preprocess.business.draft.document
                         {
                             continue;
                         }
+                        existExt.Add(ext);
 
                         if (result.Length > 0)
                         {

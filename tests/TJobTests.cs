@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using Newtonsoft.Json.Linq;
+using valdavia.draft_preprocess.business.corpus;
+using valdavia.draft_preprocess.business.corpus.worker;
 using valdavia.draft_preprocess.business.tools.spliteSentence;
 using valdavia.draft_preprocess.business.utils;
 using valdavia.draft_preprocess.com;
@@ -172,12 +175,17 @@ namespace valdavia.draft_preprocess.tests
                 File.Move(mAccountFile + ".off", mAccountFile);
             }
             Assert.Equal(0, FLibrary.createCorpusLib("jobs", "client", "memo", 2, 1));
+            // 查询出错的句子不记下空结果，登录之后再查
+            TCorpusWorker mWorker = new TCorpusWorkerManager().makeCorpusWorker(new Uri("corpus:HuoYun?corpus_lib_id=1"), 1033, 2052);
+            Assert.Null(mWorker.query("Hello world."));
             Assert.True(FLibrary.relogin("translator", "secret"));
+            Assert.NotNull(mWorker.query("Hello world."));
 
             int mLibId = FLibrary.createCorpusLib("jobs", "client", "memo", 2, 1);
             Assert.True(mLibId > 0);
             Assert.True(FLibrary.addCorpusLib(mLibId, "jobs", "", "", 2, 1, "[\"Hello world.\",\"你好，世界。\",\"Cell text.\",\"单元格。\"]"));
 
+            expireHuoYunSession();
             JArray mLibs = JArray.Parse(FLibrary.queryHuoyunLibList(2, 1));
             JToken mLib = mLibs.Single(l => (string)l["id"] == mLibId.ToString());
             Assert.Equal("jobs", (string)mLib["name"]);
@@ -196,10 +204,19 @@ namespace valdavia.draft_preprocess.tests
             FLibrary.handleAll();
             Assert.True(FLibrary.relogin("translator", "secret"));
 
+            expireHuoYunSession();
             JToken mOdData = wtd("{\"default_corpus\":\"corpus:HuoYun?corpus_lib_id=" + mLibId + "\",\"od_lang\":1033,\"wtd_lang\":2052}", copy("sample.docx"))["OrginDraftAnalyzeDataList"][0];
             Assert.Equal(3, (int)mOdData["CorpusNumber"]);
             Assert.Equal(3, (int)mOdData["CorpusMatch100Number"]);
             Assert.Equal("你好，世界。", load(Path.Combine(FDir, "sample_wtd.docx"))[0][2]);
+        }
+
+        /// <summary>
+        /// 会话过期：火云译客不再认旧句柄，下一次调用先失败，重新登录后重试。
+        /// </summary>
+        private static void expireHuoYunSession()
+        {
+            typeof(THuoYunManager).GetField("FHandle", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(THuoYunManager.Instance, new IntPtr(1));
         }
 
         [Fact]

@@ -125,8 +125,6 @@ namespace valdavia.draft_preprocess.business.corpus
                 throw new ApplicationException("加载火云译客失败！(" + Marshal.GetLastWin32Error() + ")");
             }
 
-            FInitialFunc = (TInitial)loadFunc(mLib, "Initial", typeof(TInitial));
-
             FLoginFunc = (TLogin)loadFunc(mLib, "Login", typeof(TLogin));
 
             FAddLibFunc = (TAddLib)loadFunc(mLib, "AddLib", typeof(TAddLib));
@@ -146,6 +144,9 @@ namespace valdavia.draft_preprocess.business.corpus
             FIsIndexFinishedFunc = (TIsIndexFinished)loadFunc(mLib, "IsIndexFinished", typeof(TIsIndexFinished));
 
             FCallSyncFunc = (TCallSync)loadFunc(mLib, "CallSync", typeof(TCallSync));
+
+            // 最后设置：只有全部函数都已加载，才跳过加载
+            FInitialFunc = (TInitial)loadFunc(mLib, "Initial", typeof(TInitial));
 
         }
 
@@ -317,8 +318,10 @@ namespace valdavia.draft_preprocess.business.corpus
                     {
                         // Retry
                         handleLogin(true);
-                        FGeneralMatchFunc(FHandle, aTermLibIds ?? "", aCorpusLibIds ?? "", aText ?? "", aOrginLang, aTransLang, 85, mMatchPattern, mRetData);
-                        return null;
+                        if (!FGeneralMatchFunc(FHandle, aTermLibIds ?? "", aCorpusLibIds ?? "", aText ?? "", aOrginLang, aTransLang, 85, mMatchPattern, mRetData))
+                        {
+                            return null;
+                        }
                     }
 
                     JObject mRoot = JObject.Parse(mRetData.ToString());
@@ -365,8 +368,10 @@ namespace valdavia.draft_preprocess.business.corpus
                     {
                         // Retry
                         handleLogin(true);
-                        FGetLibListFunc(FHandle, "", aOrginLang, aTransLang, mRetData);
-                        return null;
+                        if (!FGetLibListFunc(FHandle, "", aOrginLang, aTransLang, mRetData))
+                        {
+                            return null;
+                        }
                     };
 
                     JObject mRoot = JObject.Parse(mRetData.ToString());

@@ -111,6 +111,7 @@ namespace valdavia.draft_preprocess.business.corpus.worker
                        }
                        catch (Exception)
                        {
+                           return;
                        }
                        if (mData == null)
                        {
